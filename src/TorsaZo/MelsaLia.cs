@@ -6,6 +6,8 @@ using MelsaLia.Win32Api;
 using UWDBootstrapper_Common;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
+[assembly: BootstrapperApplication(typeof(TorsaZo.MelsaLia))]
+
 namespace TorsaZo
 {
     /// <summary>
