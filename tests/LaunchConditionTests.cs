@@ -62,11 +62,11 @@ namespace TorsaZo.Tests
             }
         }
 
-        private int Run(string setupXml, bool installed = false)
+        private int Run(string setupXml, bool installed = false, string log = "Bundle.log")
         {
             File.WriteAllText(m_folder["Setup.xml"], setupXml);
             var engine = new SubstituteEngine();
-            engine.Variables["WixBundleLog"] = m_folder["Bundle.log"];
+            engine.Variables["WixBundleLog"] = m_folder[log];
             engine.Variables["WixBundleOriginalSourceFolder"] = m_folder.Folder;
             var application = new MelsaLia();
             application.InitTest(m_bundle, new MelsaLiaContext
@@ -88,12 +88,14 @@ namespace TorsaZo.Tests
             m_folder.Dispose();
         }
 
-        [Fact]
-        public void ValidatedMachineLaunchesAndTheFirstHookGetsTheBundlePaths()
+        [Theory]
+        [InlineData("Bundle.log", "Bundle_PreInstallHook.log")]
+        [InlineData("v1.0/Bundle", "v1.0/Bundle_PreInstallHook.log")]
+        public void ValidatedMachineLaunchesAndTheFirstHookGetsTheBundlePaths(string log, string hookLog)
         {
-            Assert.Equal(0, Run(SETUP));
+            Assert.Equal(0, Run(SETUP, log: log));
             Assert.Equal(m_folder["iProData.ini"], m_hook.IProDataPath);
-            Assert.Equal(m_folder["Bundle_PreInstallHook.log"], m_hook.LogFilePath);
+            Assert.Equal(m_folder[hookLog], m_hook.LogFilePath);
         }
 
         [Fact]
@@ -134,8 +136,7 @@ namespace TorsaZo.Tests
         public void EmptyHookNameStopsTheInstall()
         {
             Assert.Equal(1603, Run(SETUP.Replace("torritix.dll", "")));
-            string missingInfo = m_bundle.GetLocalizedString("IDS_SETUP_XML_MISSING_INFO");
-            Assert.Equal(m_bundle.GetLocalizedString("IDS_SETUP_XML_MISSING_INFO", new Dictionary<string, string>() { { "MissingInformation", missingInfo } }), m_bundle.ResultMessage);
+            Assert.Equal(m_bundle.GetLocalizedString("IDS_SETUP_XML_MISSING_INFO", new Dictionary<string, string>() { { "MissingInformation", "PreInstallHookDLL" } }), m_bundle.ResultMessage);
             Assert.Null(m_hook.IProDataPath);
         }
 

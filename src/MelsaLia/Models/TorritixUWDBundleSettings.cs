@@ -57,7 +57,7 @@ namespace MelsaLia.Models
                 Logger.Instance.Log(LogLevel.Error, "PreInstallHookDLL is null or empty");
                 var missingInformation = new List<string>()
                 {
-                    m_model.GetLocalizedString("IDS_SETUP_XML_MISSING_INFO")
+                    PRE_INSTALL_HOOK
                 };
                 string missingInfo = System.String.Join(", ", missingInformation);
 

@@ -143,10 +143,10 @@ namespace TorsaZo.Models
             bool isMachineValidated = false;
 
             // Derives the hook log from the bundle log, e.g. "C:\logs\setup.log" becomes
-            // "C:\logs\setup_PreInstallHook.log"; a name with no dot simply gets the suffix
-            // appended.
+            // "C:\logs\setup_PreInstallHook.log"; a name with no extension simply gets the
+            // suffix appended.
             string logFile = EngineWrapper.GetStringVariable("WixBundleLog");
-            int parLogPos = logFile.LastIndexOf(".");
+            int parLogPos = Path.HasExtension(logFile) ? logFile.LastIndexOf(".") : -1;
             if (parLogPos != -1)
             {
                 logFile = logFile.Substring(0, parLogPos) + "_PreInstallHook.log";
