@@ -31,22 +31,22 @@ namespace TorsaZo
         {
             // Copies every shared service plus the hook wrapper into the context that Model.Init
             // expects, as TorritixUWDInstallBundle.Init rejects any other context type.
-            TorritixUWDInstallBundleContext updatesContext = new TorritixUWDInstallBundleContext();
-            updatesContext.InteractionService = this;
-            updatesContext.EngineWrapper = EngineWrapper;
-            updatesContext.CommandWrapper = CommandWrapper;
-            updatesContext.Logger = m_logger;
-            updatesContext.CommandLineParser = m_cmdParser;
-            updatesContext.FileSystem = m_fileSystem;
-            updatesContext.XmlDocumentWrapperProvider = m_xmlDocumentWrapperProvider;
-            updatesContext.RegistryKeyWrapperProvider = m_registryKeyWrapperProvider;
-            updatesContext.OsSystem = m_osSystem;
-            updatesContext.PnPDevice = m_pnpDevice;
-            updatesContext.Win32ApiWrapper = m_win32ApiWrapper;
-            updatesContext.TorritixWin32ApiWrapper = m_torritixWin32ApiWrapper;
-            updatesContext.NotificationPopupProvider = m_notificationPopupProvider;
+            TorritixUWDInstallBundleContext bundleContext = new TorritixUWDInstallBundleContext();
+            bundleContext.InteractionService = this;
+            bundleContext.EngineWrapper = EngineWrapper;
+            bundleContext.CommandWrapper = CommandWrapper;
+            bundleContext.Logger = m_logger;
+            bundleContext.CommandLineParser = m_cmdParser;
+            bundleContext.FileSystem = m_fileSystem;
+            bundleContext.XmlDocumentWrapperProvider = m_xmlDocumentWrapperProvider;
+            bundleContext.RegistryKeyWrapperProvider = m_registryKeyWrapperProvider;
+            bundleContext.OsSystem = m_osSystem;
+            bundleContext.PnPDevice = m_pnpDevice;
+            bundleContext.Win32ApiWrapper = m_win32ApiWrapper;
+            bundleContext.TorritixWin32ApiWrapper = m_torritixWin32ApiWrapper;
+            bundleContext.NotificationPopupProvider = m_notificationPopupProvider;
 
-            Model.Init(updatesContext);
+            Model.Init(bundleContext);
         }
         #endregion
 
