@@ -146,10 +146,10 @@ namespace TorsaZo.Models
             // "C:\logs\setup_PreInstallHook.log"; a name with no extension simply gets the
             // suffix appended.
             string logFile = EngineWrapper.GetStringVariable("WixBundleLog");
-            int parLogPos = Path.HasExtension(logFile) ? logFile.LastIndexOf(".") : -1;
-            if (parLogPos != -1)
+            int extensionPos = Path.HasExtension(logFile) ? logFile.LastIndexOf(".") : -1;
+            if (extensionPos != -1)
             {
-                logFile = logFile.Substring(0, parLogPos) + "_PreInstallHook.log";
+                logFile = logFile.Substring(0, extensionPos) + "_PreInstallHook.log";
             }
             else
             {
