@@ -105,7 +105,7 @@ namespace TorsaZo.Models
 
                         Result = InstallBundleResult.Error;
                         bRes = false;
-                    };
+                    }
                 }
             }
             catch (Exception e)
