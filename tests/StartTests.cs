@@ -4,6 +4,9 @@ using System.IO;
 using System.Net;
 using Xunit;
 
+// Mono crashed now and then with both test classes running at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TorsaZo.Tests
 {
     public class StartTests
